@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SeekFastNamespace;
-using SeekFast.Properties;
+using System.Threading;
+using TormeRa.Properties;
 
 namespace TormeRa
 {
-    public class ClassSearchTextEitherKW: ClassSearchText
+    public class SearchTextEitherKW: SearchText
     {
 
-        public void SearchTextAnyKW(string textInput, Dictionary<string, string> dicFilesRaw)
+        public SearchExecutionResult SearchTextAnyKW(string textInput, List<FileData> dicFilesRaw, bool areImportedKW, SearchOptions options, CancellationToken token)
         {
 
             StartTimer();
@@ -20,10 +20,8 @@ namespace TormeRa
             resultRank.Clear();
 
             // Load a copy of dictionary
-            dicFiles = new Dictionary<string, string>(dicFilesRaw);
-            // Clears file types using the caller's dictionary; the search itself runs over the
-            // copy in dicFiles.
-            ClearFileTypes(dicFilesRaw);
+            dicFiles = dicFilesRaw.ToDictionary(f => f.FilePath, f => f.Text);
+            ClearFileTypes(dicFiles);
 
             // Store the search text
             searchedWords = textInput;
@@ -284,7 +282,7 @@ namespace TormeRa
             CheckRank();
             StopTimer();
             // Show the result.
-            GenerateResult();
+            return CreateExecutionResult(GenerateResult());
         }
     }
 }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using SeekFast.Localization;
+using TormeRa.Localization;
 using System.Text.RegularExpressions;
 
 namespace TormeRa

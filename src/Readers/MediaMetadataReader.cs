@@ -151,7 +151,7 @@ namespace TormeRa.Readers
                 Append("Title", iptc.GetDescription(IptcDirectory.TagObjectName));
                 Append("Description", iptc.GetDescription(IptcDirectory.TagCaption));
                 Append("Keywords", iptc.GetDescription(IptcDirectory.TagKeywords));
-                Append("Author", iptc.GetDescription(IptcDirectory.TagByline));
+                Append("Author", iptc.GetDescription(IptcDirectory.TagByLine));
                 Append("Copyright", iptc.GetDescription(IptcDirectory.TagCopyrightNotice));
                 Append("Headline", iptc.GetDescription(IptcDirectory.TagHeadline));
             }
