@@ -24,6 +24,8 @@ namespace TormeRa
         protected HtmlLibrary htmlLibrary = new HtmlLibrary();
         protected SearchOptions options;
 
+        public Dictionary<string, List<string>> SearchResult => searchResult;
+
         public SearchExecutionResult Search(string searchedWords, List<FileData> files, bool areImportedKW, SearchOptions options, CancellationToken token) { throw new NotImplementedException(); }
         protected void StartTimer() { }
         protected void StopTimer() { }
