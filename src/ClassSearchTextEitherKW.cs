@@ -18,6 +18,8 @@ namespace TormeRa
             // Clear the previously search results and the rank
             searchResult.Clear();
             resultRank.Clear();
+            resultLocations.Clear();
+            this.options = options;
 
             // Load a copy of dictionary
             dicFiles = dicFilesRaw.ToDictionary(f => f.FilePath, f => f.Text);
@@ -26,11 +28,11 @@ namespace TormeRa
             // Store the search text
             searchedWords = textInput;
 
-            // Load the main form settings
-            caseSensitive = Form1.mainForm.caseSensitive;
+            // Load the search settings
+            caseSensitive = options.CaseSensitive;
             string result, fileText, filePath;
-            bool filterMatchWord = Form1.mainForm.matchWord;
-            bool searchFileNames = Settings.Default.checkBoxSearchFileNames;
+            bool filterMatchWord = matchWord = options.MatchWord;
+            bool searchFileNames = options.SearchInFileNames;
             string regexSplit = " ";
             char[] splitRange;
 
@@ -70,6 +72,7 @@ namespace TormeRa
             // Find the results by iterating through all the files
             foreach (KeyValuePair<string, string> kvp in dicFiles)
             {
+                token.ThrowIfCancellationRequested();
                 // Get the file content and file path
                 if (caseSensitive)
                 {
@@ -275,6 +278,7 @@ namespace TormeRa
                             searchResult[kvp.Key] = new List<string>();
                         }
                         searchResult[kvp.Key].Add(result);
+                        AddLocation(kvp.Key, kvp.Value, lastLocation + 1, endLocation - lastLocation);
                     }
                 }
             }
