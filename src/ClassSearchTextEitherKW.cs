@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using TormeRa.Properties;
 
 namespace TormeRa
 {

@@ -278,7 +278,8 @@ namespace TormeRa
             if (terms.Count == 0)
                 return;
             searchManager.LoadedKeywordsList = terms;
-            await Search(string.Join(" ", terms), true);
+            // The any-word search reads the terms from the query, where a quoted term is one phrase.
+            await Search(string.Join(" ", terms.Select(x => x.Contains(" ") ? "\"" + x + "\"" : x)), true);
         }
 
         private void exportTxtToolStripMenuItem_Click(object sender, EventArgs e)
