@@ -232,7 +232,7 @@ namespace TormeRa.Managers
             // Delete per-folder cache files referenced by index
             foreach (var cacheKey in DicReadedFoldersIds.Keys)
             {
-                var textFile = appData + @"\" + cacheKey + ".txt";
+                var textFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TormeRa", cacheKey + ".cache");
                 if (File.Exists(textFile))
                     File.Delete(textFile);
             }
