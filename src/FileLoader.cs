@@ -28,21 +28,13 @@ namespace TormeRa
         public event Action<string, List<FileData>, string, int, string, bool> LoadCompleted;
 
         private readonly SettingsManager _settingsManager;
-        private readonly Func<string, string> _readFile;
+        private readonly FileReaderFactory _readerFactory;
         private readonly FolderCacheService _folderCacheService = new FolderCacheService(new FolderCacheSerializer());
 
         public FileLoader(SettingsManager settingsManager, FileReaderFactory readerFactory)
-            : this(settingsManager, path => readerFactory.ReadFile(path))
-        {
-        }
-
-        /// <summary>
-        /// Reads each file through readFile instead of a FileReaderFactory.
-        /// </summary>
-        internal FileLoader(SettingsManager settingsManager, Func<string, string> readFile)
         {
             _settingsManager = settingsManager;
-            _readFile = readFile;
+            _readerFactory = readerFactory;
         }
 
         public void GetAllText(string folderPath, bool reload, CancellationToken token)
@@ -101,7 +93,7 @@ namespace TormeRa
                 token.ThrowIfCancellationRequested();
                 try
                 {
-                    var text = _readFile(paths[i]);
+                    var text = _readerFactory.ReadFile(paths[i]);
                     if (string.IsNullOrEmpty(text))
                         _settingsManager.LogToFile("No text read from " + paths[i]);
                     else

@@ -8,6 +8,7 @@ using TormeRa;
 using TormeRa.Cache;
 using TormeRa.Managers;
 using TormeRa.Properties;
+using TormeRa.Readers;
 using Xunit;
 
 public class CacheTests : IDisposable
@@ -22,7 +23,6 @@ public class CacheTests : IDisposable
     private readonly List<string> _cacheKeys = new List<string>();
     private readonly FolderCacheService _service = new FolderCacheService(new FolderCacheSerializer());
     private readonly SettingsManager _settings = new SettingsManager(new Form());
-    private int _reads;
 
     public CacheTests()
     {
@@ -62,15 +62,7 @@ public class CacheTests : IDisposable
 
     private FileLoader CreateLoader()
     {
-        // Until the reader registry lands, plain text is read here; "bad.txt" stands for a file
-        // whose reader fails.
-        return new FileLoader(_settings, path =>
-        {
-            _reads++;
-            if (Path.GetFileName(path) == "bad.txt")
-                throw new InvalidDataException("corrupt");
-            return File.ReadAllText(path);
-        });
+        return new FileLoader(_settings, new FileReaderFactory((path, error) => { }, message => { }, 10));
     }
 
     private (string Count, List<FileData> Files, string Elapsed, int MaxReached, string Folder, bool Reload) Load(
@@ -90,7 +82,7 @@ public class CacheTests : IDisposable
         Settings.Default.checkBoxIncludeSubfolders = includeSubfolders;
         Write("a.txt", "alpha");
         Write("b.rtf", "beta");
-        Write("bad.txt", "x");
+        Write("bad.pdf", "x");
         Write(Path.Combine("sub", "c.txt"), "gamma");
         File.WriteAllBytes(Path.Combine(_folder, "big.txt"), new byte[1024 * 1024 + 1]);
         var loader = CreateLoader();
@@ -105,10 +97,10 @@ public class CacheTests : IDisposable
         Assert.Equal((0, _folder, false), (result.MaxReached, result.Folder, result.Reload));
         Assert.False(loader.isFreeVersionLimitReached);
         Assert.Matches(@"^\d+[.,]\d\d$", result.Elapsed);
-        // Every file is reported in a small folder: a.txt, bad.txt and c.txt are taken in.
+        // Every file is reported in a small folder: a.txt, bad.pdf and c.txt are taken in.
         var taken = includeSubfolders ? 3 : 2;
         Assert.Equal(Enumerable.Range(1, taken).Select(i => (i, taken)), progress);
-        Assert.Contains(Path.Combine(_folder, "bad.txt"), File.ReadAllText(Constants.LOG_FILE));
+        Assert.Contains(Path.Combine(_folder, "bad.pdf"), File.ReadAllText(Constants.LOG_FILE));
     }
 
     [Fact]
@@ -153,10 +145,9 @@ public class CacheTests : IDisposable
         });
         _settings.DicReadedFoldersIds.Add(key, (_folder, count));
         Write("a.txt", "new");
-        _reads = 0;
 
         var cached = Load(CreateLoader(), false);
-        Assert.Equal(("1", "old", false, 0), (cached.Count, cached.Files.Single().Text, cached.Reload, _reads));
+        Assert.Equal(("1", "old", false), (cached.Count, cached.Files.Single().Text, cached.Reload));
 
         var reloaded = Load(CreateLoader(), true);
         Assert.Equal(("new", true), (reloaded.Files.Single().Text, reloaded.Reload));

@@ -41,7 +41,7 @@ public class LicenseTests : IDisposable
         {
             Settings.Default.LicenseToken = ForgedToken;
             Settings.Default.KeyLicense = "";
-            var manager = new LicenseManager(new Form(), new FileLoader(null, (TormeRa.Readers.FileReaderFactory)null), Path.Combine(Path.GetTempPath(), "LicenseTests.log"));
+            var manager = new LicenseManager(new Form(), new FileLoader(null, null), Path.Combine(Path.GetTempPath(), "LicenseTests.log"));
 
             manager.CheckLicense();
 
