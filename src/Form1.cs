@@ -299,27 +299,43 @@ namespace TormeRa
 
         private void zoomInToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            browserManager.ZoomIn();
+            RunBrowserCommand(() => browserManager.ZoomIn());
         }
 
         private void zoomOutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            browserManager.ZoomOut();
+            RunBrowserCommand(() => browserManager.ZoomOut());
         }
 
         private void findToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            browserManager.ShowFindDialog();
+            RunBrowserCommand(() => browserManager.ShowFindDialog());
         }
 
         private void printToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            browserManager.Print();
+            RunBrowserCommand(() => browserManager.Print());
         }
 
         private void selectAllToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            browserManager.SelectAll();
+            RunBrowserCommand(() => browserManager.SelectAll());
+        }
+
+        /// <summary>
+        /// Zoom, find, print and select all go to the browser engine; one that has no such command
+        /// (Mono's has none) is logged instead of ending the program.
+        /// </summary>
+        private void RunBrowserCommand(Action command)
+        {
+            try
+            {
+                command();
+            }
+            catch (Exception ex)
+            {
+                settingsManager.LogToFile("Browser command failed - " + ex.Message);
+            }
         }
 
         private void optionsToolStripMenuItem_Click(object sender, EventArgs e)
