@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using TormeRa;
 using TormeRa.Cache;
 using TormeRa.Managers;
@@ -22,7 +21,7 @@ public class CacheTests : IDisposable
     private readonly Dictionary<string, byte[]> _savedFiles = new Dictionary<string, byte[]>();
     private readonly List<string> _cacheKeys = new List<string>();
     private readonly FolderCacheService _service = new FolderCacheService(new FolderCacheSerializer());
-    private readonly SettingsManager _settings = new SettingsManager(new Form());
+    private readonly SettingsManager _settings = new SettingsManager(null);
 
     public CacheTests()
     {

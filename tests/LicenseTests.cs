@@ -2,10 +2,7 @@ using SeekFast.Licensing;
 using System;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
 using TormeRa;
-using TormeRa.Managers;
-using TormeRa.Properties;
 using TormeRa.Trial;
 using Xunit;
 
@@ -24,43 +21,10 @@ public class LicenseTests : IDisposable
     private static string B64Url(string s) => B64Url(Encoding.UTF8.GetBytes(s));
 
     // A well-formed token whose payload claims an active licence but whose signature is not the vendor's.
-    private static readonly string ForgedToken = B64Url("{\"status\":\"active\",\"licenseKey\":\"K\"}") + "." + B64Url(new byte[256]);
+    internal static readonly string ForgedToken = B64Url("{\"status\":\"active\",\"licenseKey\":\"K\"}") + "." + B64Url(new byte[256]);
 
     private TrialEvaluationResult Launch(DateTime now) =>
         new TrialManager(Path.Combine(_dir, "sub", "runtime.dat"), () => now).Evaluate(false);
-
-    [Fact]
-    public void StartWithForgedTokenAndNoTrialFileStartsTrialNotPro()
-    {
-        string trialFile = Constants.TRIAL_FILE_PATH, backup = trialFile + ".testbak";
-        string oldToken = Settings.Default.LicenseToken, oldKey = Settings.Default.KeyLicense;
-        bool hadDir = Directory.Exists(Path.GetDirectoryName(trialFile)), hadFile = File.Exists(trialFile);
-        if (hadFile)
-            File.Move(trialFile, backup);
-        try
-        {
-            Settings.Default.LicenseToken = ForgedToken;
-            Settings.Default.KeyLicense = "";
-            var manager = new LicenseManager(new Form(), new FileLoader(null, null), Path.Combine(Path.GetTempPath(), "LicenseTests.log"));
-
-            manager.CheckLicense();
-
-            Assert.Equal(AppMode.Trial, manager.CurrentMode);
-            Assert.Equal(7, manager.LastTrialResult.DaysRemaining);
-            Assert.Equal(1, manager.AppLicense);
-            Assert.True(File.Exists(trialFile));
-        }
-        finally
-        {
-            Settings.Default.LicenseToken = oldToken;
-            Settings.Default.KeyLicense = oldKey;
-            File.Delete(trialFile);
-            if (hadFile)
-                File.Move(backup, trialFile);
-            else if (!hadDir)
-                Directory.Delete(Path.GetDirectoryName(trialFile));
-        }
-    }
 
     [Fact]
     public void TrialLastsSevenDaysThenNoteShowsForSevenLaunches()

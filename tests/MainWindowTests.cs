@@ -52,32 +52,64 @@ namespace TormeRa.Tests
         }
 
         /// <summary>
-        /// Runs the window as Program.Main does, on a thread with the Windows Forms
-        /// synchronization context, so the awaited searches come back to it.
+        /// One UI thread for every test, as the program has: Mono's Windows Forms hands the
+        /// awaited searches back through the first UI thread it saw.
+        /// </summary>
+        private static readonly Control UiThread = StartUiThread();
+
+        private static Control StartUiThread()
+        {
+            Control control = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                control = new Control();
+                control.CreateControl();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return control;
+        }
+
+        /// <summary>
+        /// Runs the window as Program.Main does, on the UI thread.
         /// </summary>
         private void RunForm(Action<Form1> scenario)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            UiThread.Invoke((Action)(() =>
             {
-                try
+                // A warning is a modal message box: a timer, which ticks inside its loop too,
+                // keeps its text and closes it.
+                using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
                 {
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                    using (var form = new Form1())
+                    closer.Tick += (s, e) =>
                     {
-                        form.Show();
-                        PumpUntil(() => Page(form).Contains("main-title"));
-                        scenario(form);
+                        foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        {
+                            _warnings.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                            box.Close();
+                        }
+                    };
+                    closer.Start();
+                    try
+                    {
+                        using (var form = new Form1())
+                        {
+                            form.Show();
+                            PumpUntil(() => Page(form).Contains("main-title"));
+                            scenario(form);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
                     }
                 }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            }));
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
@@ -88,14 +120,8 @@ namespace TormeRa.Tests
             while (!condition())
             {
                 if (DateTime.Now > end)
-                    throw new TimeoutException("The window did not get there in time.");
+                    throw new TimeoutException("The window did not get there in time: " + string.Join(" | ", _warnings) + " | " + Page(Form1.mainForm));
                 Application.DoEvents();
-                // A warning is a modal message box: its text is kept and the box closed.
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    _warnings.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                    box.Close();
-                }
                 Thread.Sleep(10);
             }
         }
@@ -130,12 +156,117 @@ namespace TormeRa.Tests
         [Fact]
         public void StartShowsTheHomePageInTheTrialMode()
         {
+            // A stored token that is not signed by the vendor's key does not make it Pro.
+            Settings.Default.LicenseToken = global::LicenseTests.ForgedToken;
             RunForm(form =>
             {
                 Assert.Contains("Welcome to TormeRa 7.4", Page(form));
                 Assert.Contains("Trial: 7 days left", Page(form));
                 Assert.Equal(("TormeRa 7.4", 1), (form.Text, form.appLicense));
             });
+        }
+        [Fact]
+        public void AFolderOfEveryTypeIsReadAndEachWordFoundAndShownInItsContext()
+        {
+            var types = ReadersTests.Types.ToList();
+            foreach (var type in types)
+                ReadersTests.Make(_folder, (string)type[0]);
+            RunForm(form =>
+            {
+                form.selectedFolderPath = _folder;
+                ReadFolder(form, form.LoadFilesFromFolder);
+                Assert.Contains(types.Count + " files read", Page(form));
+
+                foreach (var type in types)
+                {
+                    Search(form, (string)type[1]);
+                    Assert.True(form.searchResult != null, string.Join("|", _warnings) + Page(form));
+                    Assert.Contains(Path.Combine(_folder, (string)type[0]), form.searchResult.Keys);
+                }
+                var resultsPage = Page(form);
+                var path = form.searchResult.Keys.First();
+                Get<WebBrowser>(form, "webBrowser1").Navigate("about:show|" + HttpUtility.UrlEncode(path) + "|0");
+                PumpUntil(() => Page(form, "webBrowser2").Contains("id=\"point1\"") || Page(form, "webBrowser2").Contains("id='point1'"));
+                Assert.Contains("highlight", Page(form, "webBrowser2"));
+
+                form.toolStripButtonBack.PerformClick();
+                Assert.NotEqual(resultsPage, Page(form));
+                form.toolStripButtonForward.PerformClick();
+                Assert.StartsWith(resultsPage, Page(form));
+            });
+        }
+
+        [Fact]
+        public void AFolderReadOnceIsReadBackFromTheCacheUntilReloaded()
+        {
+            var file = Path.Combine(_folder, "a.txt");
+            File.WriteAllText(file, "first version");
+            var other = Path.Combine(_folder, "other");
+            Directory.CreateDirectory(other);
+            File.WriteAllText(Path.Combine(other, "b.txt"), "other folder");
+            Settings.Default.checkBoxIncludeSubfolders = false;
+            Settings.Default.foldersTextCount = 1;
+            RunForm(form =>
+            {
+                var settingsManager = Get<Managers.SettingsManager>(form, "settingsManager");
+                var browser = Get<WebBrowser>(form, "webBrowser1");
+                form.selectedFolderPath = _folder;
+                ReadFolder(form, form.LoadFilesFromFolder);
+                File.WriteAllText(file, "second version");
+
+                ReadFolder(form, () => browser.Navigate("about:reload|" + HttpUtility.UrlEncode(_folder)));
+                Search(form, "first");
+                Assert.Equal(new[] { file }, form.searchResult.Keys);
+
+                Get<ToolStripButton>(form, "toolStripButtonReload").PerformClick();
+                PumpUntil(() => Page(form).Contains("100%"));
+                Search(form, "second");
+                Assert.Equal(new[] { file }, form.searchResult.Keys);
+
+                // Past foldersTextCount the oldest folder and its cache file go.
+                var key = settingsManager.DicReadedFoldersIds.Single().Key;
+                var cacheFile = Path.Combine(AppData, "TormeRa", key + ".cache");
+                Assert.True(File.Exists(cacheFile));
+                form.selectedFolderPath = other;
+                ReadFolder(form, form.LoadFilesFromFolder);
+                Assert.Equal(new[] { other }, settingsManager.DicReadedFoldersIds.Values.Select(x => x.Item1));
+                Assert.False(File.Exists(cacheFile));
+            });
+            // The next start lists the folder read last under the recent folders.
+            RunForm(form => Assert.Contains("reload|" + HttpUtility.UrlEncode(other), Page(form)));
+        }
+
+        [Fact]
+        public void SearchWarnsOfAShortQueryNoFolderAndTheIndexAndSearchesImportedTerms()
+        {
+            File.WriteAllText(Path.Combine(_folder, "a.txt"), "An apple pie.");
+            File.WriteAllText(Path.Combine(_folder, "b.txt"), "A banana split.");
+            RunForm(form =>
+            {
+                Search(form, "x");
+                Search(form, "apple");
+                form.selectedFolderPath = _folder;
+                ReadFolder(form, form.LoadFilesFromFolder);
+
+                // Imported terms: each is searched as one term, all of them or any of them.
+                var search = typeof(Form1).GetMethod("Search", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (var (anyWord, expected) in new[] { (false, "a.txt"), (true, "a.txt,b.txt") })
+                {
+                    Get<CheckBox>(form, "checkBoxAny").Checked = anyWord;
+                    form.searchManager.LoadedKeywordsList = new List<string> { "apple pie", anyWord ? "banana" : "apple" };
+                    var task = (System.Threading.Tasks.Task)search.Invoke(form, new object[] { "\"apple pie\" " + (anyWord ? "banana" : "apple"), true });
+                    PumpUntil(() => task.IsCompleted);
+                    Assert.Equal(expected, string.Join(",", form.searchResult.Keys.Select(Path.GetFileName).OrderBy(x => x)));
+                }
+
+                // The Windows Search index is not there under Mono: the search warns and the folder is kept.
+                Get<ComboBox>(form, "comboBoxSearchMode").SelectedIndex = 1;
+                Search(form, "apple");
+                PumpUntil(() => _warnings.Count == 3);
+                Assert.Contains(_folder, Get<Managers.SettingsManager>(form, "settingsManager").DicWindowsIndexFoldersIds.Values.Select(x => x.Item1));
+            });
+            Assert.Equal(new[] { "Please enter the words to search for.", "Please choose a folder first, or read a recent folder again." }, _warnings.Take(2));
+            Assert.StartsWith("The Windows Search index could not be queried", _warnings[2]);
         }
     }
 }

@@ -93,8 +93,11 @@ namespace Mono.WebKit
         public bool Back() => throw Node.No;
         public bool Forward() => throw Node.No;
         public void Home() => throw Node.No;
-        public void Reload() => throw Node.No;
-        public void Reload(ReloadOption option) => throw Node.No;
+        // Mono refreshes the control whenever its form is enabled or disabled, as around every
+        // modal dialog, and drops its Document meanwhile; the page is in memory, so a reload keeps
+        // it and only finishes the load again.
+        public void Reload() => LoadFinished?.Invoke(this, new LoadFinishedEventArgs(Url));
+        public void Reload(ReloadOption option) => Reload();
         public void Go(int index) => throw Node.No;
         public void Go(int index, bool relative) => throw Node.No;
 
