@@ -138,12 +138,10 @@ namespace TormeRa.Tests
 
         private void Search(Form1 form, string words)
         {
-            var searchManager = form.searchManager;
             Get<TextBox>(form, "textBoxSearch").Text = words;
             var warnings = _warnings.Count;
             Get<Button>(form, "buttonSearch").PerformClick();
-            PumpUntil(() => !searchManager.IsSearchInProgress() || _warnings.Count > warnings);
-            Application.DoEvents();
+            PumpUntil(() => !Page(form).Contains("Searching in ") || _warnings.Count > warnings);
         }
 
         private void ReadFolder(Form1 form, Action start)
@@ -180,7 +178,6 @@ namespace TormeRa.Tests
                 foreach (var type in types)
                 {
                     Search(form, (string)type[1]);
-                    Assert.True(form.searchResult != null, string.Join("|", _warnings) + Page(form));
                     Assert.Contains(Path.Combine(_folder, (string)type[0]), form.searchResult.Keys);
                 }
                 var resultsPage = Page(form);
