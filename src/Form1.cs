@@ -120,8 +120,14 @@ namespace TormeRa
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Scrolls the help page to a section, loading the page first when another page is shown
+        /// (the home page links to the trial's section).
+        /// </summary>
         public void ScrollHelpToSection(string sectionId)
         {
+            if (webBrowser1.Document?.GetElementById(sectionId) == null)
+                LoadHelpPage();
             webBrowser1.Document?.GetElementById(sectionId)?.ScrollIntoView(true);
         }
 

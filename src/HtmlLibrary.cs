@@ -82,10 +82,11 @@ namespace TormeRa
         }
 
         /// <summary>
-        /// The help page. Each section has an id that about:helpsection|id scrolls to.
+        /// The help page's content for BrowserManager.ChangeHtml. Each section has an id that
+        /// about:helpsection|id scrolls to.
         /// </summary>
         public string helpPage =
-            "<div class='main' id='main'><div class='main-title'>Help</div>" +
+            "<div class='main-title'>Help</div>" +
             "<div class='help-section' id='section1'><h2>1. Reading a folder</h2>Click <b>Choose folder</b> (or <i>New search</i> on the home page) and pick a folder. " +
             "Every file of a type switched on in the options is read, with its subfolders when that option is on. A folder read once is kept and listed under " +
             "<i>Recent folders</i>; clicking it reads it back at once. <b>Reload</b> reads its files again.</div>" +
@@ -104,7 +105,6 @@ namespace TormeRa
             "<h3 id='section7_1'>7.1 Pro version</h3>The Pro version reads every file of a folder. Enter your key with <b>Licence key</b>." +
             "<h3 id='section7_2'>7.2 Free version</h3>The free version reads the first 1,000 files of a folder." +
             "<h3 id='section7_3'>7.3 Trial</h3>For 7 days from the first start the program works as the Pro version. After that it runs as the free version " +
-            "until a licence key is entered.</div>" +
-            "</div>";
+            "until a licence key is entered.</div>";
     }
 }

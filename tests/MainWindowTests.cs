@@ -28,6 +28,7 @@ namespace TormeRa.Tests
         private readonly Dictionary<string, object> _savedSettings = Settings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p.Name, p => Settings.Default[p.Name]);
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "MainWindowTests_" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _warnings = new List<string>();
+        private Action<List<Control>> _useDialog;
 
         public MainWindowTests()
         {
@@ -92,6 +93,15 @@ namespace TormeRa.Tests
                         {
                             _warnings.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                             box.Close();
+                        }
+                        // Another dialog is handed to the test once, after the tick, so that a
+                        // message box it opens is closed by the next one.
+                        var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().Name != "MessageBoxForm");
+                        var useDialog = _useDialog;
+                        if (dialog != null && useDialog != null)
+                        {
+                            _useDialog = null;
+                            dialog.BeginInvoke(useDialog, dialog.Controls[0].Controls.Cast<Control>().ToList());
                         }
                     };
                     closer.Start();
@@ -161,6 +171,10 @@ namespace TormeRa.Tests
                 Assert.Contains("Welcome to TormeRa 7.4", Page(form));
                 Assert.Contains("Trial: 7 days left", Page(form));
                 Assert.Equal(("TormeRa 7.4", 1), (form.Text, form.appLicense));
+
+                // The home page's trial link opens the help at the trial's section.
+                Get<WebBrowser>(form, "webBrowser1").Navigate("about:helpsection|section7_3");
+                Assert.Contains("id='section7_3'", Page(form));
             });
         }
         [Fact]
@@ -231,6 +245,33 @@ namespace TormeRa.Tests
             });
             // The next start lists the folder read last under the recent folders.
             RunForm(form => Assert.Contains("reload|" + HttpUtility.UrlEncode(other), Page(form)));
+        }
+
+        [Fact]
+        public void OptionsAreSavedAndClearTheRecentFolders()
+        {
+            File.WriteAllText(Path.Combine(_folder, "a.txt"), "apple");
+            RunForm(form =>
+            {
+                var settingsManager = Get<Managers.SettingsManager>(form, "settingsManager");
+                form.selectedFolderPath = _folder;
+                ReadFolder(form, form.LoadFilesFromFolder);
+                var cacheFile = Path.Combine(AppData, "TormeRa", settingsManager.DicReadedFoldersIds.Single().Key + ".cache");
+                _useDialog = controls =>
+                {
+                    ((CheckBox)controls.First(x => x.Text == "PDF")).Checked = false;
+                    ((Button)controls.First(x => x.Text == "Clear recent folders")).PerformClick();
+                    ((Button)controls.First(x => x.Text == "OK")).PerformClick();
+                };
+
+                Get<WebBrowser>(form, "webBrowser1").Navigate("about:options|");
+
+                Assert.Equal(new[] { "Done." }, _warnings);
+                Assert.Empty(settingsManager.DicReadedFoldersIds);
+                Assert.False(File.Exists(cacheFile));
+                Assert.False(Settings.Default.checkBoxPdf);
+                Assert.DoesNotContain("reload|", Page(form));
+            });
         }
 
         [Fact]
