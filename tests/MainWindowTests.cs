@@ -28,7 +28,7 @@ namespace TormeRa.Tests
         private readonly Dictionary<string, object> _savedSettings = Settings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p.Name, p => Settings.Default[p.Name]);
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "MainWindowTests_" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _warnings = new List<string>();
-        private Action<List<Control>> _useDialog;
+        private Action<Form> _useDialog;
 
         public MainWindowTests()
         {
@@ -101,7 +101,7 @@ namespace TormeRa.Tests
                         if (dialog != null && useDialog != null)
                         {
                             _useDialog = null;
-                            dialog.BeginInvoke(useDialog, dialog.Controls[0].Controls.Cast<Control>().ToList());
+                            dialog.BeginInvoke(useDialog, dialog);
                         }
                     };
                     closer.Start();
@@ -139,6 +139,23 @@ namespace TormeRa.Tests
         private static T Get<T>(Form1 form, string name)
         {
             return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        /// <summary>
+        /// Answers the next open or save dialog with this path.
+        /// </summary>
+        private void ChooseFile(string path)
+        {
+            _useDialog = dialog =>
+            {
+                All(dialog).OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                All(dialog).OfType<Button>().First(x => x.Text.Replace("&", "") == "Open" || x.Text.Replace("&", "") == "Save").PerformClick();
+            };
         }
 
         private static string Page(Form1 form, string browser = "webBrowser1")
@@ -257,11 +274,11 @@ namespace TormeRa.Tests
                 form.selectedFolderPath = _folder;
                 ReadFolder(form, form.LoadFilesFromFolder);
                 var cacheFile = Path.Combine(AppData, "TormeRa", settingsManager.DicReadedFoldersIds.Single().Key + ".cache");
-                _useDialog = controls =>
+                _useDialog = dialog =>
                 {
-                    ((CheckBox)controls.First(x => x.Text == "PDF")).Checked = false;
-                    ((Button)controls.First(x => x.Text == "Clear recent folders")).PerformClick();
-                    ((Button)controls.First(x => x.Text == "OK")).PerformClick();
+                    All(dialog).OfType<CheckBox>().First(x => x.Text == "PDF").Checked = false;
+                    All(dialog).OfType<Button>().First(x => x.Text == "Clear recent folders").PerformClick();
+                    All(dialog).OfType<Button>().First(x => x.Text == "OK").PerformClick();
                 };
 
                 Get<WebBrowser>(form, "webBrowser1").Navigate("about:options|");
@@ -275,7 +292,7 @@ namespace TormeRa.Tests
         }
 
         [Fact]
-        public void SearchWarnsOfAShortQueryNoFolderAndTheIndexAndSearchesImportedTerms()
+        public void SearchWarnsOfAShortQueryNoFolderAndTheIndex_SearchesImportedTerms_AndExports()
         {
             File.WriteAllText(Path.Combine(_folder, "a.txt"), "An apple pie.");
             File.WriteAllText(Path.Combine(_folder, "b.txt"), "A banana split.");
@@ -286,25 +303,37 @@ namespace TormeRa.Tests
                 form.selectedFolderPath = _folder;
                 ReadFolder(form, form.LoadFilesFromFolder);
 
-                // Imported terms: each is searched as one term, all of them or any of them.
-                var search = typeof(Form1).GetMethod("Search", BindingFlags.NonPublic | BindingFlags.Instance);
-                foreach (var (anyWord, expected) in new[] { (false, "a.txt"), (true, "a.txt,b.txt") })
+                // Imported terms, one a line: each is searched as one term, all of them or any of them.
+                var terms = Path.Combine(_folder, "terms.csv");
+                File.WriteAllText(terms, "apple pie\nbanana\n");
+                foreach (var (anyWord, expected) in new[] { (false, ""), (true, "a.txt,b.txt") })
                 {
                     Get<CheckBox>(form, "checkBoxAny").Checked = anyWord;
-                    form.searchManager.LoadedKeywordsList = new List<string> { "apple pie", anyWord ? "banana" : "apple" };
-                    var task = (System.Threading.Tasks.Task)search.Invoke(form, new object[] { "\"apple pie\" " + (anyWord ? "banana" : "apple"), true });
-                    PumpUntil(() => task.IsCompleted);
+                    ChooseFile(terms);
+                    Get<ToolStripMenuItem>(form, "importSearchTermsToolStripMenuItem").PerformClick();
+                    PumpUntil(() => !Page(form).Contains("Searching in "));
                     Assert.Equal(expected, string.Join(",", form.searchResult.Keys.Select(Path.GetFileName).OrderBy(x => x)));
                 }
+
+                // The results export to CSV with the terms each file matched, and to text.
+                var csv = Path.Combine(_folder, "results.csv");
+                ChooseFile(csv);
+                Get<ToolStripMenuItem>(form, "exportCsvToolStripMenuItem").PerformClick();
+                Assert.Contains(Path.Combine(_folder, "a.txt") + "\"", File.ReadAllText(csv));
+                Assert.Contains("\"apple pie\"", File.ReadAllText(csv));
+                var txt = Path.Combine(_folder, "results.txt");
+                ChooseFile(txt);
+                Get<ToolStripMenuItem>(form, "exportTxtToolStripMenuItem").PerformClick();
+                Assert.Contains("b.txt", File.ReadAllText(txt));
 
                 // The Windows Search index is not there under Mono: the search warns and the folder is kept.
                 Get<ComboBox>(form, "comboBoxSearchMode").SelectedIndex = 1;
                 Search(form, "apple");
-                PumpUntil(() => _warnings.Count == 3);
+                PumpUntil(() => _warnings.Count == 4);
                 Assert.Contains(_folder, Get<Managers.SettingsManager>(form, "settingsManager").DicWindowsIndexFoldersIds.Values.Select(x => x.Item1));
             });
             Assert.Equal(new[] { "Please enter the words to search for.", "Please choose a folder first, or read a recent folder again." }, _warnings.Take(2));
-            Assert.StartsWith("The Windows Search index could not be queried", _warnings[2]);
+            Assert.StartsWith("The Windows Search index could not be queried", _warnings[3]);
         }
     }
 }
