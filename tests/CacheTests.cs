@@ -25,7 +25,7 @@ public class CacheTests : IDisposable
 
     public CacheTests()
     {
-        foreach (var file in new[] { Constants.LOG_FILE, AppData + @"\SeekFast\searchedTextFile.txt", AppData + @"\SeekFast\windowsIndexFolders.txt" })
+        foreach (var file in new[] { Constants.LOG_FILE, Path.Combine(Path.GetDirectoryName(Constants.TRIAL_FILE_PATH), "searchedTextFile.txt"), Path.Combine(Path.GetDirectoryName(Constants.TRIAL_FILE_PATH), "windowsIndexFolders.txt") })
             _savedFiles[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
         // Initialize saves the settings when NeedUpgrade is set.
         Settings.Default.NeedUpgrade = false;

@@ -22,7 +22,7 @@ namespace TormeRa.Tests
         private static readonly string AppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         private static readonly string[] UserFiles =
         {
-            Constants.TRIAL_FILE_PATH, Constants.LOG_FILE, AppData + @"\SeekFast\searchedTextFile.txt", AppData + @"\SeekFast\windowsIndexFolders.txt"
+            Constants.TRIAL_FILE_PATH, Constants.LOG_FILE, Path.Combine(Path.GetDirectoryName(Constants.TRIAL_FILE_PATH), "searchedTextFile.txt"), Path.Combine(Path.GetDirectoryName(Constants.TRIAL_FILE_PATH), "windowsIndexFolders.txt")
         };
         private readonly Dictionary<string, byte[]> _savedFiles = UserFiles.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
         private readonly Dictionary<string, object> _savedSettings = Settings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p.Name, p => Settings.Default[p.Name]);
