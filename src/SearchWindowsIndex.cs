@@ -83,6 +83,8 @@ namespace TormeRa
             // index's own top 10.
             int fetchLimit = (_appLicense == 0) ? FreeVersionFetchLimit : maxResultsWindowsIndex;
 
+            // Under Mono even a failed OleDbConnection ends the process when it is finalized.
+            if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException("The Windows Search index needs Windows.");
             using (OleDbConnection conn = new OleDbConnection("Provider=Search.CollatorDSO;Extended Properties='Application=Windows'"))
             {
                 conn.Open();
