@@ -220,9 +220,11 @@ namespace TormeRa.Managers
             var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SeekFast";
             if (Directory.Exists(appData))
             {
-                // This deletes the whole TormeRa directory, including the index files, which
-                // InitLogFile recreates on the next start.
-                Directory.Delete(appData, true);
+                // This deletes the folder's files, including the index files, which InitLogFile
+                // recreates on the next start; the trial state stays, so no new trial starts.
+                foreach (var file in Directory.GetFiles(appData))
+                    if (Path.GetFileName(file) != Path.GetFileName(Constants.TRIAL_FILE_PATH))
+                        File.Delete(file);
             }
         }
 
