@@ -371,7 +371,8 @@ namespace Mono.WebKit
 
         public string OuterHTML
         {
-            get { var p = Find(); return Engine.Html.Substring(p.Start, p.End - p.Start); }
+            // As Internet Explorer's engine does, a block element's outer HTML begins with a line break.
+            get { var p = Find(); return (p.Tag != null && Regex.IsMatch(p.Tag, "^(body|div|p|table|ul|ol|h[1-6])$", RegexOptions.IgnoreCase) ? "\r\n" : "") + Engine.Html.Substring(p.Start, p.End - p.Start); }
             // Mono's DocumentText setter loads a page through the document element.
             set { if (_startTag == null) Engine.LoadHtml(value, "about:blank"); else throw No; }
         }
