@@ -292,6 +292,30 @@ namespace TormeRa.Tests
         }
 
         [Fact]
+        public void SettingsHoldingTheirDefaultsAreSavedWithTheirValues()
+        {
+            // As on a new install: the separator holds its default, which nothing has set.
+            Settings.Default.PropertyValues.Remove("separator");
+            Settings.Default.PropertyValues.Add(new SettingsPropertyValue(Settings.Default.Properties["separator"]));
+            Settings.Default.Save();
+            Settings.Default.Reload();
+            Assert.Equal(",", Settings.Default.separator);
+        }
+
+        [Fact]
+        public void DeletingTheSettingsAndSavedTextsKeepsAnEndedTrialEnded()
+        {
+            var start = DateTime.UtcNow.AddDays(-8);
+            new Trial.TrialManager(Constants.TRIAL_FILE_PATH, () => start).Evaluate(false);
+            File.WriteAllText(UserFiles[2], "recent folders");
+
+            new Managers.SettingsManager(null).DeleteFileContents();
+
+            Assert.False(File.Exists(UserFiles[2]));
+            Assert.Equal(Trial.AppMode.Free, new Trial.TrialManager().Evaluate(false).Mode);
+        }
+
+        [Fact]
         public void SearchWarnsOfAShortQueryNoFolderAndTheIndex_SearchesImportedTerms_AndExports()
         {
             File.WriteAllText(Path.Combine(_folder, "a.txt"), "An apple pie.");
@@ -324,16 +348,20 @@ namespace TormeRa.Tests
                 var txt = Path.Combine(_folder, "results.txt");
                 ChooseFile(txt);
                 Get<ToolStripMenuItem>(form, "exportTxtToolStripMenuItem").PerformClick();
+                Assert.StartsWith("2 files found in ", File.ReadAllLines(txt)[0]);
                 Assert.Contains("b.txt", File.ReadAllText(txt));
 
                 // The Windows Search index is not there under Mono: the search warns and the folder is kept.
                 Get<ComboBox>(form, "comboBoxSearchMode").SelectedIndex = 1;
                 Search(form, "apple");
                 PumpUntil(() => _warnings.Count == 4);
+                // No half-made OLE DB connection is left for the finalizer, which would end the process.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
                 Assert.Contains(_folder, Get<Managers.SettingsManager>(form, "settingsManager").DicWindowsIndexFoldersIds.Values.Select(x => x.Item1));
             });
             Assert.Equal(new[] { "Please enter the words to search for.", "Please choose a folder first, or read a recent folder again." }, _warnings.Take(2));
-            Assert.StartsWith("The Windows Search index could not be queried", _warnings[3]);
+            Assert.Equal("The Windows Search index could not be queried: The Windows Search index needs Windows.", _warnings[3]);
         }
     }
 }
