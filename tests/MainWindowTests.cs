@@ -229,7 +229,8 @@ namespace TormeRa.Tests
         {
             var file = Path.Combine(_folder, "a.txt");
             File.WriteAllText(file, "first version");
-            var other = Path.Combine(_folder, "other");
+            // A folder named like a javascript project is read through its link all the same.
+            var other = Path.Combine(_folder, "javascript");
             Directory.CreateDirectory(other);
             File.WriteAllText(Path.Combine(other, "b.txt"), "other folder");
             Settings.Default.checkBoxIncludeSubfolders = false;
@@ -255,8 +256,8 @@ namespace TormeRa.Tests
                 var key = settingsManager.DicReadedFoldersIds.Single().Key;
                 var cacheFile = Path.Combine(AppData, "TormeRa", key + ".cache");
                 Assert.True(File.Exists(cacheFile));
-                form.selectedFolderPath = other;
-                ReadFolder(form, form.LoadFilesFromFolder);
+                browser.Navigate("about:reload|" + HttpUtility.UrlEncode(other));
+                PumpUntil(() => settingsManager.DicReadedFoldersIds.Values.Any(x => x.Item1 == other));
                 Assert.Equal(new[] { other }, settingsManager.DicReadedFoldersIds.Values.Select(x => x.Item1));
                 Assert.False(File.Exists(cacheFile));
             });
@@ -318,7 +319,7 @@ namespace TormeRa.Tests
         [Fact]
         public void SearchWarnsOfAShortQueryNoFolderAndTheIndex_SearchesImportedTerms_AndExports()
         {
-            File.WriteAllText(Path.Combine(_folder, "a.txt"), "An apple pie.");
+            File.WriteAllText(Path.Combine(_folder, "a.txt"), "An apple pie < 5 dollars.");
             File.WriteAllText(Path.Combine(_folder, "b.txt"), "A banana split.");
             RunForm(form =>
             {
@@ -350,6 +351,7 @@ namespace TormeRa.Tests
                 Get<ToolStripMenuItem>(form, "exportTxtToolStripMenuItem").PerformClick();
                 Assert.StartsWith("2 files found in ", File.ReadAllLines(txt)[0]);
                 Assert.Contains("b.txt", File.ReadAllText(txt));
+                Assert.Contains("apple pie < 5 dollars.", File.ReadAllText(txt));
 
                 // The Windows Search index is not there under Mono: the search warns and the folder is kept.
                 Get<ComboBox>(form, "comboBoxSearchMode").SelectedIndex = 1;

@@ -271,9 +271,11 @@ namespace TormeRa.Managers
             // before control returns.
             _mainForm.DoEvents();
 
-            // add to history
+            // add to history, dropping any forward entries first as ChangeHtml does
+            _historyList.RemoveRange(_historyCounter + 1, _historyList.Count - _historyCounter - 1);
             _historyList.Add(html);
             _historyCounter = _historyList.Count - 1;
+            UpdateHistoryButtons();
         }
 
         /// <summary>
@@ -566,8 +568,8 @@ namespace TormeRa.Managers
         public void HandleNavigation(WebBrowserNavigatingEventArgs eventArgs)
         {
             var hrefString = System.Web.HttpUtility.UrlDecode(eventArgs.Url.ToString());
-            // Any URL containing "javascript" marks the help section and is left to navigate.
-            if (hrefString.Contains("javascript"))
+            // A javascript: URL marks the help section and is left to navigate.
+            if (hrefString.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
             {
                 _isHelpSection = 1;
                 return;

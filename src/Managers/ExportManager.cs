@@ -59,14 +59,14 @@ namespace TormeRa.Managers
             var tagWhiteSpaceRegex = new Regex(tagWhiteSpace, RegexOptions.Multiline);
 
             var text = html;
-            //Decode html specific characters
-            text = WebUtility.HtmlDecode(text);
             //Remove tag whitespace/line breaks
             text = tagWhiteSpaceRegex.Replace(text, "><");
             //Replace <br /> with line breaks
             text = lineBreakRegex.Replace(text, Environment.NewLine);
             //Strip formatting
             text = stripFormattingRegex.Replace(text, string.Empty);
+            //Decode html specific characters, after the tags are gone, so that an escaped '<' stays text
+            text = WebUtility.HtmlDecode(text);
             // Drops the first two characters of the stripped text.
             if (text.Length > 2)
             {

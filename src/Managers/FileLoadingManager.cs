@@ -243,8 +243,9 @@ namespace TormeRa.Managers
                     {
                         // Cache is an optimization, not a requirement. Keep the current folder searchable.
                         try { _folderCacheService.Delete(appDataDir, cacheKey); } catch { }
-                        // The index is saved again even after a failure, because the dictionary
-                        // may already hold the new key or have lost an evicted one.
+                        // The new key goes with its deleted data. The index is saved again even
+                        // after a failure, because the dictionary may have lost an evicted key.
+                        _settingsManager.DicReadedFoldersIds.Remove(cacheKey);
                         try { _settingsManager.SaveReadedFoldersNamesFile(); } catch { }
                         _settingsManager.LogToFile("Could not save folder cache for " + folderPath + ": " + ex.Message + ". The folder remains searchable for the current session.");
                         return;

@@ -302,9 +302,8 @@ namespace TormeRa.Managers
                     _form.WindowState = FormWindowState.Minimized;
                 }
 
-                // Each coordinate is tested separately, so a saved X or Y of 0 skips restoring the
-                // location altogether.
-                if (location.X != 0 && location.Y != 0)
+                // Only a location of 0, 0, the setting's default, is left to the system.
+                if (location.X != 0 || location.Y != 0)
                 {
                     _form.Location = location;
                 }
