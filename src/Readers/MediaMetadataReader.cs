@@ -82,7 +82,7 @@ namespace TormeRa.Readers
         private string ReadAudioVideoMetadata(string filePath)
         {
             var metadata = new StringBuilder();
-            var file = TagLib.File.Create(filePath);
+            using var file = TagLib.File.Create(filePath);
 
             if (file.Tag.Album != null) metadata.Append($"Album: {file.Tag.Album}; ");
             if (file.Tag.AlbumArtists != null && file.Tag.AlbumArtists.Length > 0) metadata.Append($"Artists: {string.Join(", ", file.Tag.AlbumArtists)}; ");

@@ -101,7 +101,8 @@ namespace TormeRa.Readers
                 if (body != null)
                 {
                     // Обхождаме всички параграфи
-                    foreach (var paragraph in body.Descendants<Paragraph>())
+                    // Paragraphs inside a table are read with their table below.
+                    foreach (var paragraph in body.Descendants<Paragraph>().Where(p => !p.Ancestors<Table>().Any()))
                     {
                         string text = GetParagraphText(paragraph);
                         if (!string.IsNullOrEmpty(text))
@@ -363,7 +364,8 @@ namespace TormeRa.Readers
         {
             if (cell?.CellValue == null)
             {
-                return string.Empty;
+                // An inline string cell keeps its text in <is>, with no value child.
+                return cell?.InlineString?.InnerText ?? string.Empty;
             }
 
             string value = cell.CellValue.Text;

@@ -32,10 +32,10 @@ namespace TormeRa.Readers
                 string content = reader.ReadFileWPD(filePath);
                 
                 // Check if there was an error
-                if (!string.IsNullOrEmpty(content) && content.Contains("Exception"))
+                if (!string.IsNullOrEmpty(content) && Regex.IsMatch(content, @"^[\w.]*Exception:"))
                 {
-                    // Any content containing the word "Exception" is treated as a library error,
-                    // even if the document itself contains that word.
+                    // Content that begins with an exception's type name and a colon is the
+                    // library's error text, not the document's.
                     _logError?.Invoke(filePath, content);
                     return TryFallbackRead(filePath);
                 }
@@ -155,7 +155,7 @@ namespace TormeRa.Readers
             content = Regex.Replace(content, @"[ \t]{2,}", " "); // Replace multiple spaces/tabs with single space
             
             // Clean up specific patterns of single character words that appear in fragmented text
-            content = Regex.Replace(content, @"\b[^\s]{1}\b", ""); // Remove isolated single non-whitespace characters
+            content = Regex.Replace(content, @"(?<!\S)[^\s\w](?!\S)", ""); // Remove isolated single characters that are neither letters nor digits
             
             // Trim whitespace from start and end
             return content.Trim();
