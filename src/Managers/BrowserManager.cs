@@ -182,7 +182,7 @@ namespace TormeRa.Managers
         {
             var newHtml = "<div class='main' id='main'>" +
                      "<div class='main-title'>" + 
-                     string.Format(LocalizationManager.GetString("HomeWelcomeTitle"), "7.4") + "</div>";
+                     string.Format(LocalizationManager.GetString("HomeWelcomeTitle"), Constants.APP_VERSION) + "</div>";
             
             // Display trial status
             if (trialResult != null && trialResult.Mode == Trial.AppMode.Trial)

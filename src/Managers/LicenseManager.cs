@@ -60,7 +60,7 @@ namespace TormeRa.Managers
                     // Any other mode falls back to the free limits that FileLoader already holds,
                     // because maxFiles is not touched here.
                     AppLicense = 0;
-                    _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitleFreeVersion"), "7.4");
+                    _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitleFreeVersion"), Constants.APP_VERSION);
                     break;
             }
         }
@@ -90,7 +90,7 @@ namespace TormeRa.Managers
 
         private void ActivateFullVersion()
         {
-            _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitle"), "7.4");
+            _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitle"), Constants.APP_VERSION);
             // 10000000 works as the effective cap on the number of files for licensed and trial
             // use.
             _fileLoader.maxFiles = 10000000;
@@ -102,7 +102,7 @@ namespace TormeRa.Managers
         /// </summary>
         private void ActivateTrialVersion(int daysRemaining)
         {
-            _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitle"), "7.4");
+            _mainForm.Text = string.Format(Localization.LocalizationManager.GetString("AppTitle"), Constants.APP_VERSION);
             _fileLoader.maxFiles = 10000000;
             _fileLoader.isFreeVersionLimitReached = false;
         }

@@ -47,14 +47,14 @@ namespace TormeRa.Managers
                     try { File.AppendAllText(Constants.LOG_FILE, DateTime.Now.ToString() + " Settings.Upgrade() failed: " + ex.Message + Environment.NewLine); } catch { }
                 }
                 Settings.Default.NeedUpgrade = false;
-                Settings.Default.lastVersion = "7.4";
+                Settings.Default.lastVersion = Constants.APP_VERSION;
                 Settings.Default.Save();
             }
 
             InitLogFile();
 
             // Log the runtime DistributionChannel
-            LogToFile("TormeRa 7.4 channel=" + DeploymentConfig.DistributionChannel);
+            LogToFile("TormeRa " + Constants.APP_VERSION + " channel=" + DeploymentConfig.DistributionChannel);
         }
 
         private void InitLogFile()
