@@ -27,10 +27,10 @@ namespace TormeRa
 
         public string readingFilesStopped = "<div class='subtitle'>Reading the files was stopped. The files read so far are not searched; read the folder again to search it.</div>";
 
-        public string trialSeacrhMessage = "<div class='warning'>The free version searched only the first 1,000 files of this folder. " +
+        public string trialSearchMessage = "<div class='warning'>The free version searched only the first 1,000 files of this folder. " +
                                            "<a href='open|" + LocalizationManager.GetTormeRaUrl("/buy-now") + "'>Upgrade to Pro</a> to search them all.</div>";
 
-        public string trialSeacrhMessageWindowsIndex = "<div class='warning'>TOTAL_FILES_FOUND files were found; the free version shows the first 10. " +
+        public string trialSearchMessageWindowsIndex = "<div class='warning'>TOTAL_FILES_FOUND files were found; the free version shows the first 10. " +
                                                        "<a href='open|" + LocalizationManager.GetTormeRaUrl("/buy-now") + "'>Upgrade to Pro</a> to see them all.</div>";
 
         public string readyProVersion

@@ -211,7 +211,7 @@ namespace TormeRa
                 }
             }
             if (options.IsFreeVersionLimitReached)
-                html.Append(htmlLibrary.trialSeacrhMessage);
+                html.Append(htmlLibrary.trialSearchMessage);
             return html.ToString();
         }
 

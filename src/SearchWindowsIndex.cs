@@ -349,7 +349,7 @@ namespace TormeRa
                 // search's counts.
                 if (Form1.mainForm.fileLoader.isFreeVersionLimitReached)
                 {
-                    resultHtml += htmlLibrary.trialSeacrhMessage;
+                    resultHtml += htmlLibrary.trialSearchMessage;
                 }
                 DisplayResult(resultHtml);
                 return;
@@ -456,7 +456,7 @@ namespace TormeRa
             {
                 // The same 10000+ cap is shown in the trial message as in the header.
                 string totalDisplay = isCapped ? "10000+" : totalResults.ToString();
-                string filesFoundMessage = htmlLibrary.trialSeacrhMessageWindowsIndex.Replace("TOTAL_FILES_FOUND", totalDisplay);
+                string filesFoundMessage = htmlLibrary.trialSearchMessageWindowsIndex.Replace("TOTAL_FILES_FOUND", totalDisplay);
                 html.Append(filesFoundMessage);
             }
 

@@ -127,7 +127,7 @@ namespace TormeRa.Tests
             Assert.Equal(shown, Regex.Matches(html, "href='show\\|").Count);
             Assert.Contains("|" + (shown - 1) + "' class='fragment-link'>", html);
             Assert.Contains("A <span class='highlight'>cat</span> &amp; a dog.", html);
-            Assert.Equal(freeLimit, html.Contains(new HtmlLibrary().trialSeacrhMessage));
+            Assert.Equal(freeLimit, html.Contains(new HtmlLibrary().trialSearchMessage));
         }
 
         [Fact]
