@@ -32,7 +32,7 @@ namespace TormeRa
             string result, fileText, filePath;
             bool filterMatchWord = matchWord = options.MatchWord;
             bool searchFileNames = options.SearchInFileNames;
-            string regexSplit = " ";
+            string wordSeparator = " ";
             char[] splitRange;
 
             if (searchedWords.Contains('"'))
@@ -56,12 +56,12 @@ namespace TormeRa
                 {
                     // Splits on single spaces only, so tabs or other separators stay inside a
                     // word.
-                    wordsArray = searchedWords.Split(new String[] { regexSplit }, StringSplitOptions.RemoveEmptyEntries);
+                    wordsArray = searchedWords.Split(new String[] { wordSeparator }, StringSplitOptions.RemoveEmptyEntries);
 
                 }
                 else
                 {
-                    wordsArray = searchedWords.Split(new String[] { regexSplit }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.ToLower()).ToArray();
+                    wordsArray = searchedWords.Split(new String[] { wordSeparator }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.ToLower()).ToArray();
                 }
 
             }

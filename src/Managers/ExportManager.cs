@@ -212,11 +212,11 @@ namespace TormeRa.Managers
                 try
                 {
                     var terms = new List<string>();
-                    using (var w = new StreamReader(ofd.FileName))
+                    using (var reader = new StreamReader(ofd.FileName))
                     {
-                        while (!w.EndOfStream)
+                        while (!reader.EndOfStream)
                         {
-                            var line = w.ReadLine();
+                            var line = reader.ReadLine();
                             terms.Add(line);
                         }
                     }

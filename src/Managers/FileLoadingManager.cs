@@ -89,7 +89,7 @@ namespace TormeRa.Managers
             }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        public void LoadFilesCompleted(string filesCount, List<FileData> fileLoaderdicFiles,
+        public void LoadFilesCompleted(string filesCount, List<FileData> loadedFiles,
             string elapsedTime, int maxFilesReached, string folderPath, bool reload,
             int appLicense, TextBox activeControl)
         {
@@ -112,9 +112,9 @@ namespace TormeRa.Managers
 
             // The list from the loader replaces the cleared list, so DicFiles is only filled once
             // loading has finished.
-            DicFiles = fileLoaderdicFiles;
+            DicFiles = loadedFiles;
 
-            SaveFolderCache(folderPath, fileLoaderdicFiles);
+            SaveFolderCache(folderPath, loadedFiles);
 
             if (activeControl != null)
             {

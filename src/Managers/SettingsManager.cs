@@ -162,10 +162,10 @@ namespace TormeRa.Managers
                     // added.
                     if (DicWindowsIndexFoldersIds.Count > foldersTextCount)
                     {
-                        var firstDictionaryKeyValuePair = DicWindowsIndexFoldersIds.Keys.OrderBy(x => long.Parse(x)).FirstOrDefault();
-                        if (firstDictionaryKeyValuePair != null)
+                        var oldestKey = DicWindowsIndexFoldersIds.Keys.OrderBy(x => long.Parse(x)).FirstOrDefault();
+                        if (oldestKey != null)
                         {
-                            DicWindowsIndexFoldersIds.Remove(firstDictionaryKeyValuePair);
+                            DicWindowsIndexFoldersIds.Remove(oldestKey);
                         }
                     }
                     
@@ -195,18 +195,18 @@ namespace TormeRa.Managers
 
                     if (DicReadedFoldersIds.Count > foldersTextCount)
                     {
-                        var firstDictionaryKeyValuePair = DicReadedFoldersIds.Keys.OrderBy(x => long.Parse(x)).FirstOrDefault();
-                        if (firstDictionaryKeyValuePair != null)
+                        var oldestKey = DicReadedFoldersIds.Keys.OrderBy(x => long.Parse(x)).FirstOrDefault();
+                        if (oldestKey != null)
                         {
                             // Evicting an entry also deletes its text file "<key>.txt" under
                             // TormeRa.
-                            var textFile = appData + @"\SeekFast\" + firstDictionaryKeyValuePair + ".txt";
+                            var textFile = appData + @"\SeekFast\" + oldestKey + ".txt";
                             if (File.Exists(textFile))
                             {
                                 File.Delete(textFile);
                             }
 
-                            DicReadedFoldersIds.Remove(firstDictionaryKeyValuePair);
+                            DicReadedFoldersIds.Remove(oldestKey);
                         }
                     }
                     
