@@ -118,8 +118,7 @@ namespace TormeRa
                                         object val = countReader[i];
                                         if (val != null && val != DBNull.Value && val is int)
                                         {
-                                            int groupCount = (int)val;
-                                            totalCount += groupCount;
+                                            totalCount += (int)val;
                                             break;
                                         }
                                     }

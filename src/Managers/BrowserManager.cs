@@ -159,11 +159,11 @@ namespace TormeRa.Managers
             string completeHtml = _browserHtml + html;
             var doc = _browser1.Document;
             doc.Body.InnerHtml = completeHtml;
-            if (_isProgressBarCompleted.Equals(true))
+            if (_isProgressBarCompleted)
             {
                 var progressFill = doc.GetElementById("progress-fill-id");
                 var progressPercent = doc.GetElementById("progress-percent-id");
-                if (progressFill != null & progressPercent != null)
+                if (progressFill != null && progressPercent != null)
                 {
                     progressFill.Style = "width: 200px";
                     progressPercent.InnerHtml = "100%";
@@ -242,9 +242,9 @@ namespace TormeRa.Managers
                      "<tr>";
             newHtml +=
                 "<td class='section-image'><img src='" + iconSearch + "'></td>" +
-                "<td class='section-title'><a class='section' href='browse|" + "'>" + LocalizationManager.GetString("HomeNewSearch") + "</a></td>" +
+                "<td class='section-title'><a class='section' href='browse|'>" + LocalizationManager.GetString("HomeNewSearch") + "</a></td>" +
                 "<td class='section-image'><img src='" + iconHelp + "'></td>" +
-                "<td class='section-title'><a class='section' href='help|" + "'>" + LocalizationManager.GetString("HomeHelp") + "</a></td>";
+                "<td class='section-title'><a class='section' href='help|'>" + LocalizationManager.GetString("HomeHelp") + "</a></td>";
             // Show upgrade button for non-Pro users
             if (appLicense != 1 || (trialResult != null && trialResult.Mode == Trial.AppMode.Trial))
             {
@@ -263,7 +263,7 @@ namespace TormeRa.Managers
                        "<span class='separator'>|</span>\n            " +
                        "<a class='subsection' href='open|" + LocalizationManager.GetTormeRaUrl("/feedback") + "'>" + LocalizationManager.GetString("HomeShareFeedback") + "</a>\n            " +
                        "<span class='separator'>|</span>\n            " +
-                       "<img class='subsection-icon' src='" + iconLanguage + "'><a class='subsection' href='options|" + "'>" + LocalizationManager.GetString("HomeChangeLanguage") + "</a>\n            " +
+                       "<img class='subsection-icon' src='" + iconLanguage + "'><a class='subsection' href='options|'>" + LocalizationManager.GetString("HomeChangeLanguage") + "</a>\n            " +
                        "</div>";
             var html = _htmlHeader + newHtml + _htmlFooter;
             _browser1.DocumentText = html;

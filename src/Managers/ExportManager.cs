@@ -221,7 +221,7 @@ namespace TormeRa.Managers
                         }
                     }
 
-                    if (terms.Count > 0 & clearExisting)
+                    if (terms.Count > 0 && clearExisting)
                     {
                         terms.RemoveAt(0);
                         return terms;
